@@ -9,6 +9,7 @@ using System.Data.OleDb;
 using System.Data;
 using System.IO;
 using System.Globalization;
+using MySqlConnector;
 
 using CaldeDor;
 
@@ -38,6 +39,7 @@ namespace Bux_Service
         public DirectoryInfo dir = null;
         public string connectstr = "User id  =evisa;password=;server=dbserver.example;charset=cp1251;database=consul";
         public string connectstr1 = "User id  =evisa;password=;server=dbserver.example;charset=cp1251;database=webmailer";
+        MySqlConnection conn = null;
         
         /// <summary>
         /// Отправка файла из текущей прогарммы в КУ
@@ -225,20 +227,46 @@ namespace Bux_Service
 
         public void SetConnection()           
         {
-        
+            if (conn != null && conn.State == ConnectionState.Open) return;
+            conn = new MySqlConnection(connectstr);
+            conn.Open();
         }       
+
+        /// <summary>
+        /// Пары "поле=@параметр" словаря через sep; значения уходят в параметры команды
+        /// </summary>
+        private string AddParams(MySqlCommand cmd, Dictionary<string, object> dic, string prefix, string sep)
+        {
+            List<string> pairs = new List<string>();
+            foreach (KeyValuePair<string, object> kv in dic)
+            {
+                pairs.Add(kv.Key + "=@" + prefix + kv.Key);
+                cmd.Parameters.AddWithValue("@" + prefix + kv.Key, kv.Value);
+            }
+            return string.Join(sep, pairs);
+        }
 
         public long Insert(string TableName, Dictionary<string, object> dic)
         {
-            return 0;
+            SetConnection();
+            MySqlCommand cmd = new MySqlCommand("", conn);
+            cmd.CommandText = "INSERT INTO " + TableName + " SET " + AddParams(cmd, dic, "s_", ",");
+            cmd.ExecuteNonQuery();
+            return cmd.LastInsertedId;
         }
         public void Update(string TableName, Dictionary<string, object> dic, Dictionary<string, object> dicCondition)
         {
+            SetConnection();
+            MySqlCommand cmd = new MySqlCommand("", conn);
+            cmd.CommandText = "UPDATE " + TableName + " SET " + AddParams(cmd, dic, "s_", ",") + " WHERE " + AddParams(cmd, dicCondition, "w_", " AND ");
+            cmd.ExecuteNonQuery();
         }
 
         public int RefreshTable(string TableName, DataTable dtb)
         {
-            return 0;
+            SetConnection();
+            dtb.Clear();
+            return new MySqlDataAdapter("SELECT * FROM " + TableName, conn).Fill(dtb);
         }
     }
 }
