@@ -63,6 +63,17 @@ public class ExchangeTests : IDisposable
     }
 
     [Fact]
+    public void FolderPartsOfNamesStayInTheExchangeFolder()
+    {
+        Assert.Equal("0", service.EVRIVIK_BUX_Sent(Upload("../up.csv.zip", new byte[] { 1 })));
+        Assert.Equal("0", service.BUX_Sent(Upload("x", new byte[] { 2 }), "../up"));
+        Assert.True(File.Exists(dir + "up.csv.zip"));
+        Assert.True(File.Exists(dir + "up.zip"));
+        Assert.Equal(2, service.BUX_Get("../up").Rows.Count);
+        Assert.Empty(Directory.GetFiles(dir));
+    }
+
+    [Fact]
     public void NoSettingsFileAnswersMinusOneAndNull()
     {
         File.Delete("c:\\MyKU.ini");

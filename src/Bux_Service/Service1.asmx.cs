@@ -57,7 +57,7 @@ namespace Bux_Service
                 {
                     //ВНИМАНИЕ! Исключительная ситуация: 
                     //          если файл назначения существавал и мы его не переписали, то Reply её не пишет
-                    FileName = pathDir + dataRow["FileName"].ToString();
+                    FileName = pathDir + Path.GetFileName(dataRow["FileName"].ToString());
                     
                     if (File.Exists(FileName)) File.Delete(FileName);
 
@@ -92,7 +92,7 @@ namespace Bux_Service
                 {
                     //ВНИМАНИЕ! Исключительная ситуация: 
                     //          если файл назначения существавал и мы его не переписали, то Reply её не пишет
-                    FileName = pathDir + Aber + ".zip";
+                    FileName = pathDir + Path.GetFileName(Aber) + ".zip";
                     if (File.Exists(FileName)) File.Delete(FileName);
 
                     Byte[] B01 = (Byte[])dataRow["b01"];
@@ -126,7 +126,7 @@ namespace Bux_Service
             dat.Columns.Add(new DataColumn("B01", System.Type.GetType("System.Byte[]")));
 
             dir = new DirectoryInfo(pathDir);
-            files = dir.GetFiles(Aber + "*.zip");
+            files = dir.GetFiles(Path.GetFileName(Aber) + "*.zip");
 
             int ic = files.Length;
             if (ic == 0) return null;
