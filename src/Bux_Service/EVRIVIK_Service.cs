@@ -4,17 +4,16 @@ namespace CaldeDor
 {
     public class Encryption
     {
-        private static string pinTypesHash(string value)
+        private static string getStringHash(string value)
         {            
             Byte[] buf = System.Text.Encoding.UTF8.GetBytes(value);
             System.IO.Stream stream = new System.IO.MemoryStream(buf);
-            string retval = getHash(stream); //Зашифрованная строка. MD5
-            return retval;
+            return getHash(stream); //Зашифрованная строка. MD5
         }
         private static string getHash(System.IO.Stream st)
         {
-            System.Security.Cryptography.MD5CryptoServiceProvider hasheer2 = new System.Security.Cryptography.MD5CryptoServiceProvider();
-            byte[] md5data = hasheer2.ComputeHash(st);
+            System.Security.Cryptography.MD5CryptoServiceProvider md5 = new System.Security.Cryptography.MD5CryptoServiceProvider();
+            byte[] md5data = md5.ComputeHash(st);
             string str = "";
             for (int i = 0; i < md5data.Length; i++)
             {
@@ -24,7 +23,7 @@ namespace CaldeDor
         }
         public string Encrypt(string value)
         {
-            return pinTypesHash(value);
+            return getStringHash(value);
         }
     }
 }
