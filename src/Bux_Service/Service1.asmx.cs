@@ -117,7 +117,6 @@ namespace Bux_Service
         [WebMethod]
         public DataTable BUX_Get(string Aber)
         {
-            string FileName = string.Empty;
             if (ReadINI() == -1) return null;   //Если нет настроек возвращаем OnlineParam.Error.Code
             DataTable dat = new DataTable("Data_Get");
             dat.Columns.Add(new DataColumn("FileName", System.Type.GetType("System.String")));
@@ -128,8 +127,7 @@ namespace Bux_Service
             dir = new DirectoryInfo(pathDir);
             files = dir.GetFiles(Path.GetFileName(Aber) + "*.zip");
 
-            int ic = files.Length;
-            if (ic == 0) return null;
+            if (files.Length == 0) return null;
 
             dat.Clear();
 
@@ -143,7 +141,7 @@ namespace Bux_Service
 
                 DataRow row = dat.NewRow();
                 row["FileName"] = Path.GetFileName(f.FullName);
-                row["Create_date"] = f.CreationTime;
+                row["Create_Date"] = f.CreationTime;
                 row["File_Size"] = f.Length;
                 row["B01"] = B01;
                 dat.Rows.Add(row);
@@ -164,11 +162,11 @@ namespace Bux_Service
         /// <returns>0 при успехе, -1 если файл настроек отсутствует</returns>
         public int ReadINI()
         {         
-            string currentDir = "c:\\MyKU.ini";
+            string iniPath = "c:\\MyKU.ini";
 
-            if (!File.Exists(currentDir)) return -1;
+            if (!File.Exists(iniPath)) return -1;
 
-            INI = new IniFile(currentDir);
+            INI = new IniFile(iniPath);
             pathDir = INI.IniReadValue("path_bux", "dir");
             CheckAndCreate(pathDir);
 
